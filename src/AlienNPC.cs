@@ -14,7 +14,6 @@ using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.MathExtensions;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
-using BEPUphysics.SolverSystems;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -50,6 +49,7 @@ namespace AllaVel
 		private readonly static float holdEntityDistRatio = 1.3f;
 		private readonly static double COOL_DOWN_TIME = 5000;
 		private readonly static double IN_PAIN_TIME = 1000;
+		private readonly static float THROW_SPEED = 30;
 
 		private Vector3 startingPosition = Vector3.Zero;
 
@@ -545,9 +545,8 @@ namespace AllaVel
 					{
 						//Go away from player to reload
 						moveValue += 1000;
-						// The distance from a point to itself is zero, so this always adds exactly
-						// 1.
-						moveValue += (1 + (int)Vector3.Distance(newPosition, newPosition));
+						// The farther the step is from the player, the more it adds.
+						moveValue += (1 + (int)Vector3.Distance(newPosition, playerPosition));
 					}
 				}
 				else
@@ -887,6 +886,64 @@ namespace AllaVel
 			if (HoldLinearMotor.IsActive)
 				HoldLinearMotor.Settings.Servo.Goal =
 					CollisionBox.Position + World.Forward * holdEntityDistRatio;
+		}
+
+		/// <summary>
+		/// Moves the box toward the next point of its path at the current speed (per millisecond),
+		/// keeping the vertical velocity gravity gives it. Once the alien may build cubes to walk
+		/// on, a step with no ground gets a cube under it.
+		/// </summary>
+		private void CalculateMovementVelocity(GameTime gameTime)
+		{
+			Vector3 target = aiHelper.GetNextPathPosition();
+			Vector3 direction = new Vector3(target.X - CollisionBox.Position.X, 0, target.Z - CollisionBox.Position.Z);
+			Vector3 velocity = Vector3.Zero;
+
+			if (direction != Vector3.Zero)
+			{
+				if (canCreateCubesToWalkOn && !aiHelper.IsGroundAtPosition(target, CollisionBox))
+				{
+					// Half the size puts the cube's top at the feet of a two-unit-tall alien.
+					ThesisProject.ScreenManager.LevelManager.GenerateStaticBox(target, Size * 0.5f, World.Forward);
+				}
+
+				velocity = Vector3.Normalize(direction) * currentSpeed * (float)gameTime.ElapsedGameTime.TotalMilliseconds;
+			}
+
+			CollisionBox.LinearVelocity = new Vector3(velocity.X, CollisionBox.LinearVelocity.Y, velocity.Z);
+		}
+
+		/// <summary>
+		/// A held box is thrown at the player in any state. Otherwise an attacking alien that sees
+		/// the player shoots at it, and a defender with no live health pickup of its own drops
+		/// one. Returns whether the alien acted.
+		/// </summary>
+		private bool PerformAction()
+		{
+			Vector3 playerPosition = Camera.CameraCapsule.Position;
+
+			if (HoldLinearMotor.IsActive)
+			{
+				DropEntity(Vector3.Normalize(playerPosition - HoldLinearMotor.Entity.Position) * THROW_SPEED);
+				return true;
+			}
+
+			if ((State == NPCState.Attack || State == NPCState.CoopAttack || State == NPCState.AttackAndHide) &&
+				aiHelper.CanSeePlayer(Camera, SHOOT_DISTANCE, CollisionBox.Position, Size.X, playerPosition))
+			{
+				Vector3 direction = Vector3.Normalize(playerPosition - CenteredPosition);
+				ThesisProject.ScreenManager.LevelManager.GenerateProjectile(direction, CenteredPosition + direction, 17, false);
+				return true;
+			}
+
+			if (State == NPCState.CoopDefend && (LastGeneratedHealth == null || LastGeneratedHealth.IsDisposed))
+			{
+				// Dropped behind the defender, away from the player.
+				LastGeneratedHealth = ThesisProject.ScreenManager.LevelManager.GenerateHealth(CenteredPosition + World.Backward * 1.5f);
+				return true;
+			}
+
+			return false;
 		}
 
 		public Box GetCollisionBox()

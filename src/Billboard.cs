@@ -4,20 +4,14 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using System.Xml.Linq;
 using BEPUphysics;
 using BEPUphysics.BroadPhaseEntries;
-using BEPUphysics.BroadPhaseEntries.MobileCollidables;
-using BEPUphysics.CollisionTests;
-using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.Materials;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.DataStructures;
-using BEPUphysics.PositionUpdating;
 
 namespace AllaVel
 {

@@ -40,7 +40,7 @@ namespace AllaVel
 
         public int pushVelocityChange = 35; 
 
-        public CollisionTag(bool hurtsPlayer, int damage, bool hurtsNPC, bool canSelect)
+        public CollisionTag(bool hurtsPlayer, int damage, bool hurtsNPC = false, bool canSelect = false)
         {
             HurtsPlayer = hurtsPlayer;
             Damage = damage;

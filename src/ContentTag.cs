@@ -10,7 +10,7 @@ namespace AllaVel
         public string DownloadURL = "";
         public string LicenseURL = "";
 
-        public ContentTag(string downloadURL, string licenseURL, string notes)
+        public ContentTag(string downloadURL, string licenseURL, string notes = "")
         {
             this.Notes = notes;
             this.DownloadURL = downloadURL;

@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using BEPUphysics;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.Vehicle;
-using ThesisProject.Maze_Chaser_3D.Level.Geometry.Entity;
 using AllaVel.Level.Geometry.Entity;
 using AllaVel.Level.Geometry;
 
@@ -103,8 +101,9 @@ namespace AllaVel
             LevelManager.ResetGraphicsFor3D(basicEffect.GraphicsDevice);
             basicEffect.GraphicsDevice.SetVertexBuffer(VertexBuffer);
             // The -90° rotation about X maps grid Y onto world -Z, and grid Z (the wave height)
-            // onto world Y.
-            basicEffect.World = Matrix.Identity * Matrix.CreateRotationX(MathHelper.PiOver2 * -1f) * Matrix.CreateTranslation(Position);
+            // onto world Y. The grid's Z already holds the surface height, so the translation
+            // moves the surface across the floor only.
+            basicEffect.World = Matrix.Identity * Matrix.CreateRotationX(MathHelper.PiOver2 * -1f) * Matrix.CreateTranslation(Position.X, 0, Position.Z);
             basicEffect.View = viewMatrix;
             basicEffect.Projection = projectionMatrix;
             basicEffect.VertexColorEnabled = false;

@@ -47,7 +47,7 @@ namespace AllaVel
                 new[] { Microsoft.Xna.Framework.Input.Buttons.Start, Microsoft.Xna.Framework.Input.Buttons.Back },
                 true);
 
-            EnabledGestures = Microsoft.Xna.Framework.Input.Touch.GestureType.DoubleTap | Microsoft.Xna.Framework.Input.Touch.GestureType.Tap | Microsoft.Xna.Framework.Input.Touch.GestureType.HorizontalDrag;
+            EnabledGestures = Microsoft.Xna.Framework.Input.Touch.GestureType.Tap | Microsoft.Xna.Framework.Input.Touch.GestureType.FreeDrag | Microsoft.Xna.Framework.Input.Touch.GestureType.DragComplete;
 
             Space = new Space();
             // change gravity and set iteration limit

@@ -43,7 +43,7 @@ namespace AllaVel
                     forwardAdjustment = 1.5f;
                 }
                 ScreenManager.LevelManager.GenerateProjectile(this.InventoryManager.Camera.World.Forward,
-                    this.InventoryManager.Camera.Position + (this.InventoryManager.Camera.World.Forward * forwardAdjustment));
+                    this.InventoryManager.Camera.Position + (this.InventoryManager.Camera.World.Forward * forwardAdjustment), 17, true);
                 // Restarts the cooldown. The crosshair stays red for the next 5000 ms.
                 ellapsedTime = 0;
             }

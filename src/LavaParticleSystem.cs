@@ -1,4 +1,5 @@
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 using DPSF;
@@ -55,6 +56,16 @@ namespace AllaVel
             Camera = camera;
             this.Width = width;
             this.Length = length;
+        }
+
+        /// <summary>
+        /// Sets up the base system with its default texture, then this system's properties and
+        /// events.
+        /// </summary>
+        public override void AutoInitialize(GraphicsDevice graphicsDevice, ContentManager contentManager, SpriteBatch spriteBatch)
+        {
+            base.AutoInitialize(graphicsDevice, contentManager, spriteBatch);
+            LoadParticleSystem();
         }
 
         /// <summary>

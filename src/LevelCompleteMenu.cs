@@ -56,7 +56,14 @@ namespace AllaVel
             // The time is saved before loading, on both buttons and on cancel, so each exit path
             // records it.
             SaveGameCompletionTime();
-            LoadingScreen.Load(ScreenManager, true, new ThesisProject.GameScreen[] { null, new LevelOneScreen(new LevelInfo(GameplayScreen.LevelOneFileName, 0, false, false, currentLevel), ScreenManager) });
+            if (currentLevel == 1)
+            {
+                LoadingScreen.Load(ScreenManager, true, new ThesisProject.GameScreen[] { null, new LevelOneScreen(new LevelInfo(GameplayScreen.LevelOneFileName, 0, false, false, currentLevel), ScreenManager) });
+            }
+            else if (currentLevel == 2)
+            {
+                LoadingScreen.Load(ScreenManager, true, new ThesisProject.GameScreen[] { null, new LevelTwoScreen(new LevelInfo(GameplayScreen.LevelTwoFileName, 0, false, false, currentLevel), ScreenManager) });
+            }
         }
 
         void mainMenuButton_Tapped(object sender, System.EventArgs e)

@@ -7,14 +7,11 @@ using System.Xml;
 using System.IO;
 using BEPUphysics.Collidables;
 using BEPUphysics;
-using AllaVel.UI;
 using AllaVel.Level.Geometry.Entity.AllaVel;
 using AllaVel.AllaVel;
 using AllaVel.Level.Geometry.Entity;
 using BEPUphysics.Entities.Prefabs;
 using System.IO.IsolatedStorage;
-using BEPUphysics.CollisionTests.CollisionAlgorithms;
-using BEPUphysics.CollisionTests;
 using System.Xml.Linq;
 
 namespace AllaVel
@@ -54,7 +51,7 @@ namespace AllaVel
         {
             // This registers this instance with the screen manager before anything is loaded,
             // because saving and loading go through it from there.
-            AllaVel.ThesisProject.ScreenManager.LevelManager = this;//set the reference in the screen mangagerso hat it can get save/load stuff from here
+            ThesisProject.ScreenManager.LevelManager = this;//set the reference in the screen mangagerso hat it can get save/load stuff from here
             // These type-level lists outlive a single level. They are emptied here so that
             // entities from a previous level or a previous load are not updated or counted again.
             AlienNPC.Aliens.Clear();
@@ -218,7 +215,7 @@ namespace AllaVel
             // static geometry from the level file.
             using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())//get the isolatd storage file reference
             {
-                if (!storage.FileExists(AllaVel.ThesisProject.ScreenManager.CurrentLevelNameToBeLoaded))
+                if (!storage.FileExists(ThesisProject.ScreenManager.CurrentLevelNameToBeLoaded))
                 {
                     return false;//File doesnt exist so this cant be loaded.
                 }
@@ -227,7 +224,7 @@ namespace AllaVel
                 try
                 {
                     /* read this file from its location */
-                    using (var stream = storage.OpenFile(AllaVel.ThesisProject.ScreenManager.CurrentLevelNameToBeLoaded, System.IO.FileMode.Open))
+                    using (var stream = storage.OpenFile(ThesisProject.ScreenManager.CurrentLevelNameToBeLoaded, System.IO.FileMode.Open))
                     {
                         // Inventory is restored before entities. Each Entity element's Class
                         // attribute must match a type's short name exactly; unknown names are
@@ -325,7 +322,7 @@ namespace AllaVel
                     // Any failure while reading or parsing removes the save file so the same
                     // broken file is not loaded again. The exception is still rethrown, so the
                     // LevelManager constructor fails too.
-                    storage.DeleteFile(AllaVel.ThesisProject.ScreenManager.CurrentLevelNameToBeLoaded);
+                    storage.DeleteFile(ThesisProject.ScreenManager.CurrentLevelNameToBeLoaded);
                     throw;
                 }
             }
@@ -575,7 +572,7 @@ namespace AllaVel
                         {
                             // Lava's width and length are truncated to whole numbers, so a size of
                             // 3.7 gives 3. The fixed 60 is passed straight to Fluid.
-                            Fluid lava = new Fluid((int)entityInfo.Size.X, (int)entityInfo.Size.Z, AllaVel.ThesisProject.OptionsManager.SubDivides, entityInfo.Position, GraphicsDevice, LavaAnimationTextures,60, space,GameplayScreen);
+                            Fluid lava = new Fluid((int)entityInfo.Size.X, (int)entityInfo.Size.Z, ThesisProject.OptionsManager.SubDivides, entityInfo.Position, GraphicsDevice, LavaAnimationTextures,60, space,GameplayScreen);
                             DrawableEntities.Add(lava);
 
                         }
@@ -682,7 +679,7 @@ namespace AllaVel
             // they are set back before 3D entities are drawn again.
             graphicsDevice.BlendState = BlendState.Opaque;
             graphicsDevice.DepthStencilState = DepthStencilState.Default;
-            graphicsDevice.SamplerStates[0] = AllaVel.ThesisProject.OptionsManager.CurrentSamplerState ;
+            graphicsDevice.SamplerStates[0] = ThesisProject.OptionsManager.CurrentSamplerState ;
             graphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
         }
 
@@ -734,7 +731,7 @@ namespace AllaVel
             projectile.SetIsFromPlayer(isFromPlayer);
             DrawableEntities.Add(projectile);
 
-            AllaVel.ThesisProject.ScreenManager.SoundManager.PlaySpaceGunFire(projectilePos, Camera.World);//play a space gun sound a cross the gun srattold form the playing loc
+            ThesisProject.ScreenManager.SoundManager.PlaySpaceGunFire(projectilePos, Camera.World);//play a space gun sound a cross the gun srattold form the playing loc
         }
 
         /// <summary>
@@ -818,7 +815,7 @@ namespace AllaVel
             // by LoadEntityStates.
             AddStaticCube(Textures[CurrentBoxTexture], position, Vector3.One, false, true);
 
-               AllaVel.ThesisProject.ScreenManager.SoundManager.PlayButtonRatchetSound();
+               ThesisProject.ScreenManager.SoundManager.PlayButtonRatchetSound();
            
         }
         /// <summary>

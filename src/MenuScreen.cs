@@ -50,7 +50,7 @@ namespace AllaVel
             TransitionOnTime = TimeSpan.FromSeconds(0.5);
             TransitionOffTime = TimeSpan.FromSeconds(0.5);
 
-            menuCancel = new ThesisProject.InputAction(new Buttons[]{ Buttons.Start }, true);
+            menuCancel = new ThesisProject.InputAction(new Buttons[]{ Buttons.Start, Buttons.Back }, true);
             // Only taps reach this screen unless a subclass widens EnabledGestures.
             EnabledGestures = GestureType.Tap;
         }

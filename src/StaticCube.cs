@@ -5,14 +5,11 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using ThesisProject;
 using Microsoft.Xna.Framework.Graphics;
-using BEPUphysics.CollisionShapes.ConvexShapes;
-using WorldCreator;
 using System.Xml.Linq;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Collidables;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics;
-using BEPUphysics.EntityStateManagement;
 #endregion
 
 namespace AllaVel

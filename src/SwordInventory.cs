@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using AllaVel.HudManagers;
 using BEPUphysics.Entities;
 using ThesisProject;
-using BEPUphysics.CollisionTests;
-using BEPUphysics.BroadPhaseEntries.MobileCollidables;
 
 namespace AllaVel
 {

@@ -4,7 +4,6 @@ using System.Globalization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.Collidables;
 using BEPUphysics.Entities.Prefabs;
 using System.Xml.Linq;

@@ -5,19 +5,14 @@ using ThesisProject;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using BEPUphysics;
 using BEPUphysics.Entities;
-using BEPUphysics.CollisionTests;
 using BEPUphysics.BroadPhaseEntries;
-using BEPUphysics.BroadPhaseEntries.MobileCollidables;
-using BEPUphysics.Settings;
 using BEPUphysics.Collidables.MobileCollidables;
 using DPSF;
-using DPSF.ParticleSystems;
 using AllaVel.Hud;
 
 namespace AllaVel.HudManagers

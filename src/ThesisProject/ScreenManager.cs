@@ -4,14 +4,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using System.Collections.Generic;
 using System.IO;
 using System;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Input.Touch;
-using Android.Content;
-using Android.Net;
 using AllaVel;
 using AllaVel.Hud;
 using AllaVel.HudManagers;
@@ -363,9 +360,9 @@ namespace ThesisProject
         {
             // Uses its own Begin/End pair, so it must not be called between another Begin and End
             // on the shared SpriteBatch.
-            this.spriteBatch.Begin();
-            this.spriteBatch.Draw(blankTexture, GraphicsDevice.Viewport.Bounds, color * alpha);
-            this.spriteBatch.End();
+            spriteBatch.Begin();
+            spriteBatch.Draw(blankTexture, GraphicsDevice.Viewport.Bounds, color * alpha);
+            spriteBatch.End();
         }
 
         /// <summary>

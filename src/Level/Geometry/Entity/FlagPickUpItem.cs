@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using ThesisProject;
-using ThesisProject.Screens;
 
 namespace AllaVel.Level.Geometry.Entity
 {

@@ -3,17 +3,13 @@ using BEPUphysics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ThesisProject;
-using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics;
-using WorldCreator;
 using System.Xml.Linq;
 using BEPUphysics.MathExtensions;
 using System.Collections.Generic;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Collidables;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
-using BEPUphysics.CollisionTests;
 #endregion
 
 namespace AllaVel.Level.Geometry.Entity

@@ -4,18 +4,12 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics;
-using BEPUphysics.CollisionRuleManagement;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Collidables.Events;
-using BEPUphysics.Collidables.Events.BEPUphysics.Collidables;
 using DPSF;
-using DPSF.ParticleSystems;
 using System.Xml.Linq;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Entities;
-using BEPUphysics.Paths.PathFollowing;
-using BEPUphysics.CollisionTests.Manifolds;
 using BEPUphysics.BroadPhaseEntries;
 
 namespace AllaVel.Level.Geometry.Entity.AllaVel {
