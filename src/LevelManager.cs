@@ -695,6 +695,13 @@ namespace AllaVel
             {
                 DrawableEntities[i].Update(gameTime);
 
+                // The sword only flags the tag of what it destroys; the entity is disposed here.
+                CollisionTag tag = DrawableEntities[i].CollisionBox == null ? null : DrawableEntities[i].CollisionBox.CollisionInformation.Tag as CollisionTag;
+                if (tag != null && tag.isDisposed)
+                {
+                    DrawableEntities[i].Dispose();
+                }
+
                 //remove disposed
 
                 if (DrawableEntities[i].IsDisposed)

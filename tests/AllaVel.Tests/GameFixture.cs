@@ -248,6 +248,12 @@ namespace AllaVel.Tests
         /// <summary>
         /// Play, the level's picture, then New Game; returns once the level screen is active.
         /// </summary>
+        internal static System.Collections.Generic.List<Inventory> Items(this global::AllaVel.Hud.InventoryManager inventoryManager)
+        {
+            return (System.Collections.Generic.List<Inventory>)typeof(global::AllaVel.Hud.InventoryManager)
+                .GetField("inventory", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(inventoryManager);
+        }
+
         internal static GameplayScreen NewGame(this GameFixture game, int level)
         {
             game.ToMainMenu();
