@@ -256,6 +256,11 @@ namespace AllaVel.Tests
 
         internal static GameplayScreen NewGame(this GameFixture game, int level)
         {
+            if (level == 2 && !ThesisProject.ScreenManager.FileExists(ThesisProject.ScreenManager.LevelOneCompletionTimesFilename))
+            {
+                // Level 2 opens once level 1 has a time.
+                ThesisProject.ScreenManager.SaveGameCompletionTime(ThesisProject.ScreenManager.LevelOneCompletionTimesFilename, 100);
+            }
             game.ToMainMenu();
             game.TapButton<MainMenu>("Play");
             game.FramesUntil(() => game.Screens.Last() is LevelSelectMenu && game.Top<LevelSelectMenu>().ScreenState == ThesisProject.ScreenState.Active);

@@ -1,0 +1,83 @@
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace AllaVel.Tests
+{
+    [Collection("Game")]
+    public class AlienTests
+    {
+        private readonly GameFixture game;
+
+        public AlienTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        private AlienNPC Solo()
+        {
+            return game.Get(() => AlienNPC.Aliens.OrderByDescending(a => a.CollisionBox.Position.X).First());
+        }
+
+        /// <summary>
+        /// A player's projectile flying level at the alien from the given distance: from the
+        /// player's side, or from behind the alien for a negative distance (then a box it holds
+        /// toward the player is not in the way).
+        /// </summary>
+        private void Shoot(GameplayScreen level, AlienNPC alien, float distance)
+        {
+            game.Do(() =>
+            {
+                Vector3 direction = alien.CollisionBox.Position - level.Camera.Position;
+                direction.Y = 0;
+                direction = Vector3.Normalize(direction) * System.Math.Sign(distance);
+                level.LevelManager.GenerateProjectile(direction, alien.CollisionBox.Position - direction * System.Math.Abs(distance), 17, true);
+            });
+        }
+
+        [Fact]
+        public void AliensCooperateFetchCratesAndAttack()
+        {
+            GameplayScreen level = game.NewGame(2);
+            NPCState[] states = game.Get(() => AlienNPC.Aliens.Select(a => a.State).ToArray());
+            Assert.Contains(NPCState.CoopAttack, states);
+            Assert.Contains(NPCState.CoopDefend, states);
+            // The defender drops health once the shared five-second cooldown has passed.
+            game.FramesUntil(() => HealthPickUpItem.GetHealthPickUpItems().Count > 1, 90);
+
+            AlienNPC attacker = game.Get(() => AlienNPC.Aliens.First(a => a.State == NPCState.CoopAttack));
+            float distance = game.Get(() => Vector3.Distance(attacker.CollisionBox.Position, level.Camera.Position));
+            game.Frames(90);
+            Assert.True(game.Get(() => Vector3.Distance(attacker.CollisionBox.Position, level.Camera.Position)) < distance - 2, "the attacker comes closer");
+            game.FramesUntil(() => level.Camera.Health < 100, 600);
+        }
+
+        [Fact]
+        public void ThreeHitsMakeAnAlienFleeBehindAWallAndFiveKillIt()
+        {
+            GameplayScreen level = game.NewGame(2);
+            AlienNPC solo = Solo();
+            for (int hit = 1; hit <= 3; hit++)
+            {
+                Shoot(level, solo, -2);
+                game.FramesUntil(() => solo.Health == 100 - 20 * hit, 60);
+                // The hit's explosion is gone before the next shot.
+                game.Frames(20);
+            }
+            Assert.Equal(NPCState.Flee, game.Get(() => solo.State));
+
+            int cubes = game.Get(() => level.LevelManager.DrawableEntities.OfType<StaticCube>().Count());
+            game.Frames(120);
+            // Once the shared cooldown is over, a shot on its way makes it raise a wall.
+            Shoot(level, solo, 6);
+            game.FramesUntil(() => level.LevelManager.DrawableEntities.OfType<StaticCube>().Count() > cubes, 60);
+
+            Shoot(level, solo, -2);
+            game.FramesUntil(() => solo.Health == 20, 60);
+            game.Frames(20);
+            Shoot(level, solo, -2);
+            game.FramesUntil(() => solo.IsDisposed, 60);
+            Assert.DoesNotContain(solo, game.Get(() => AlienNPC.Aliens.ToArray()));
+        }
+    }
+}
