@@ -79,5 +79,34 @@ namespace AllaVel.Tests
             game.FramesUntil(() => solo.IsDisposed, 60);
             Assert.DoesNotContain(solo, game.Get(() => AlienNPC.Aliens.ToArray()));
         }
+    
+        [Fact]
+        public void AnAlienLeftAloneHidesBehindAWall()
+        {
+            GameplayScreen level = game.NewGame(2);
+            AlienNPC attacker = game.Get(() => AlienNPC.Aliens.First(a => a.State == NPCState.CoopAttack));
+            int cubes = game.Get(() => level.LevelManager.DrawableEntities.OfType<StaticCube>().Count());
+            game.Do(() => AlienNPC.Aliens.First(a => a.State == NPCState.CoopDefend).Dispose());
+            game.FramesUntil(() => attacker.State == NPCState.AttackAndHide, 150);
+            game.FramesUntil(() => level.LevelManager.DrawableEntities.OfType<StaticCube>().Count() > cubes, 150);
+        }
+
+        [Fact]
+        public void PathStepsAvoidLavaGapsAndOtherFloorsAndHidingSeeksDistance()
+        {
+            GameplayScreen level = game.NewGame(1);
+            AlienNPC alien = game.Get(() => new AlienNPC(level.Camera, level.LevelManager.GetTexture("Level/alienss"),
+                new Vector3(70.5f, 4, -77.5f), new Vector2(1, 2), level.Camera.CameraCapsule.Space));
+
+            Assert.True(game.Get(() => alien.IsSafe(new Vector3(69.5f, 4, -77.5f))), "floor");
+            Assert.False(game.Get(() => alien.IsSafe(new Vector3(73.5f, 4, -77.5f))), "lava");
+            Assert.False(game.Get(() => alien.IsSafe(new Vector3(81.5f, 4, -77.5f))), "no ground");
+            Assert.False(game.Get(() => alien.IsSafe(new Vector3(69.5f, 5, -77.5f))), "another floor");
+
+            // Out of the player's sight while reloading, the farther step from the player is better.
+            game.Do(() => level.Camera.CameraCapsule.Position = new Vector3(69, 4.24f, 40));
+            game.Do(() => alien.SetState(NPCState.AttackAndHide));
+            Assert.True(game.Get(() => alien.CalculateMoveValue(new Vector3(69.5f, 4, -81.5f)) > alien.CalculateMoveValue(new Vector3(69.5f, 4, -77.5f))));
+        }
     }
 }

@@ -276,3 +276,23 @@ namespace AllaVel.Tests
         }
     }
 }
+
+namespace AllaVel.Tests
+{
+    public static class ScreenManagerFiles
+    {
+        /// <summary>
+        /// Removes one file from the game's isolated storage, when it is there.
+        /// </summary>
+        public static void Delete(string fileName)
+        {
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                if (store.FileExists(fileName))
+                {
+                    store.DeleteFile(fileName);
+                }
+            }
+        }
+    }
+}

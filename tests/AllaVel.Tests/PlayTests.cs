@@ -52,6 +52,12 @@ namespace AllaVel.Tests
             Assert.Equal(new[] { typeof(PushInventory), typeof(HoldInventory) },
                 game.Get(() => level.HUDManager.InventoryManager.Items().Select(i => i.GetType()).ToArray()));
             Assert.Equal(100, game.Get(() => level.Camera.Health));
+
+            // Drawn in list order: the solid entities first, then the billboards from the farthest.
+            DrawableEntity[] order = game.Get(() => level.LevelManager.DrawableEntities.ToArray());
+            int firstBillboard = System.Array.FindIndex(order, e => e is Billboard);
+            Assert.All(order.Skip(firstBillboard), e => Assert.IsAssignableFrom<Billboard>(e));
+            Assert.Equal(order.Skip(firstBillboard).Select(e => e.DistanceFromPlayer).OrderByDescending(d => d), order.Skip(firstBillboard).Select(e => e.DistanceFromPlayer));
         }
 
         [Fact]
