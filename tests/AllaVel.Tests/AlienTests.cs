@@ -38,7 +38,12 @@ namespace AllaVel.Tests
         [Fact]
         public void AliensCooperateFetchCratesAndAttack()
         {
+            // From Med quality up, the aliens' paths show as dots.
+            game.Do(() => ThesisProject.OptionsManager.SetGraphicsQuality(ThesisProject.GraphicsQuality.Med, game.ScreenManager));
             GameplayScreen level = game.NewGame(2);
+            game.FramesUntil(() => level.LevelManager.DrawableEntities.Any(e => e is global::AllaVel.Level.Geometry.Entity.AllaVel.TrackingDot), 90);
+            game.Do(() => ThesisProject.OptionsManager.SetGraphicsQuality(ThesisProject.GraphicsQuality.Low, game.ScreenManager));
+
             NPCState[] states = game.Get(() => AlienNPC.Aliens.Select(a => a.State).ToArray());
             Assert.Contains(NPCState.CoopAttack, states);
             Assert.Contains(NPCState.CoopDefend, states);
