@@ -113,5 +113,20 @@ namespace AllaVel.Tests
             game.Do(() => alien.SetState(NPCState.AttackAndHide));
             Assert.True(game.Get(() => alien.CalculateMoveValue(new Vector3(69.5f, 4, -81.5f)) > alien.CalculateMoveValue(new Vector3(69.5f, 4, -77.5f))));
         }
+    
+        [Fact]
+        public void AliensOfALoadedGameStillFindPaths()
+        {
+            GameplayScreen level = game.NewGame(2);
+            game.Back();
+            game.TapButton<PauseMenu>("Save");
+            game.FramesUntil(() => game.Screens.Length == 1);
+            game.Do(() => game.ScreenManager.LoadGame(ThesisProject.ScreenManager.PlayerSaveLvl2Filename, true));
+            game.FramesUntil(() => game.Screens.Length == 1 && game.Screens[0] is LevelTwoScreen && game.Screens[0] != level, 900);
+
+            Vector3[] restored = game.Get(() => AlienNPC.Aliens.Select(a => a.CollisionBox.Position).ToArray());
+            Assert.Equal(3, restored.Length);
+            game.FramesUntil(() => AlienNPC.Aliens.Select(a => a.CollisionBox.Position).Zip(restored, Vector3.Distance).Max() > 1, 150);
+        }
     }
 }

@@ -19,7 +19,7 @@ namespace AllaVel.Tests
         public void PortalsTeleportAndMovingCubesGlideAndStopOnContact()
         {
             GameplayScreen level = game.NewGame(2);
-            game.Do(() => level.Camera.CameraCapsule.Position = new Vector3(53, 2.23f, -60));
+            game.Do(() => level.Camera.CameraCapsule.Position = new Vector3(53, 2.73f, -60));
             game.Frames(3);
             Assert.True(game.Get(() => level.Camera.Position.Z) < -80, "arrived at the paired portal");
 
