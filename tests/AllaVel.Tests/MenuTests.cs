@@ -31,6 +31,11 @@ namespace AllaVel.Tests
             game.ToMainMenu();
             Assert.IsType<BackgroundScreen>(game.Screens[0]);
             Assert.Equal(new[] { "Play", "Options", "Credits" }, Texts<MainMenu>());
+
+            Assert.True(game.Get(() => OptionsManager.IsSoundEnabled));
+            object song = typeof(SoundManager).GetField("menuSong", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            SoundEffectInstance music = (SoundEffectInstance)typeof(Song).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(song);
+            Assert.Equal(SoundState.Playing, game.Get(() => music.State));
         }
 
         [Fact]
