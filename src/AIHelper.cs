@@ -195,17 +195,7 @@ namespace AllaVel
         /// </summary>
         public bool IsPositionOccupied(Space space, BoundingBox boundingBox)
         {
-            entries.Clear();
-            space.BroadPhase.QueryAccelerator.GetEntries(boundingBox, entries);
-            foreach (BroadPhaseEntry entry in entries)
-            {
-                EntityCollidable collidable = entry as EntityCollidable;
-                if (collidable == null || collidable.Entity != npc.GetCollisionBox())
-                {
-                    return true;
-                }
-            }
-            return false;
+            return OthersIn(space, boundingBox).Count > 0;
         }
 
         /// <summary>
@@ -249,16 +239,23 @@ namespace AllaVel
         private List<EntityCollidable> EntitiesUnderFeet(Vector3 position, Box box, float depth)
         {
             float feet = position.Y - box.HalfHeight;
-            BoundingBox region = new BoundingBox(new Vector3(position.X - box.HalfWidth, feet - depth, position.Z - box.HalfWidth),
-                                                 new Vector3(position.X + box.HalfWidth, feet + 0.05f, position.Z + box.HalfWidth));
+            return OthersIn(box.Space, new BoundingBox(new Vector3(position.X - box.HalfWidth, feet - depth, position.Z - box.HalfWidth),
+                                                       new Vector3(position.X + box.HalfWidth, feet + 0.05f, position.Z + box.HalfWidth)));
+        }
+
+        /// <summary>
+        /// The bodies, other than the NPC, that overlap the region.
+        /// </summary>
+        private List<EntityCollidable> OthersIn(Space space, BoundingBox region)
+        {
             entries.Clear();
-            box.Space.BroadPhase.QueryAccelerator.GetEntries(region, entries);
+            space.BroadPhase.QueryAccelerator.GetEntries(region, entries);
 
             List<EntityCollidable> found = new List<EntityCollidable>();
             foreach (BroadPhaseEntry entry in entries)
             {
                 EntityCollidable collidable = entry as EntityCollidable;
-                if (collidable != null && collidable.Entity != box)
+                if (collidable != null && collidable.Entity != npc.GetCollisionBox())
                 {
                     found.Add(collidable);
                 }

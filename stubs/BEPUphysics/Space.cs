@@ -24,8 +24,7 @@ namespace BEPUphysics
         internal readonly World World = new World();
 
         private readonly List<SingleEntityLinearMotor> motors = new List<SingleEntityLinearMotor>();
-        private readonly List<Arbiter> beganPairs = new List<Arbiter>();
-        private readonly List<(Entity, Entity, ArbiterKey)> pairsToRaise = new List<(Entity, Entity, ArbiterKey)>();
+        private readonly List<(Entity, Entity, ArbiterKey)> beganPairs = new List<(Entity, Entity, ArbiterKey)>();
 
         public Space()
         {
@@ -48,7 +47,7 @@ namespace BEPUphysics
                 // Both bodies of a new pair report it; it is kept once.
                 if (arbiter.Body1 == body)
                 {
-                    beganPairs.Add(arbiter);
+                    beganPairs.Add(((Entity)arbiter.Body1.Tag, (Entity)arbiter.Body2.Tag, arbiter.Handle.Data.Key));
                 }
             };
         }
@@ -81,14 +80,9 @@ namespace BEPUphysics
 
             World.Step(TimeStep, false);
 
-            pairsToRaise.Clear();
-            foreach (Arbiter arbiter in beganPairs)
-            {
-                pairsToRaise.Add(((Entity)arbiter.Body1.Tag, (Entity)arbiter.Body2.Tag, arbiter.Handle.Data.Key));
-            }
+            (Entity, Entity, ArbiterKey)[] pairs = beganPairs.ToArray();
             beganPairs.Clear();
-
-            foreach ((Entity first, Entity second, ArbiterKey key) in pairsToRaise)
+            foreach ((Entity first, Entity second, ArbiterKey key) in pairs)
             {
                 NarrowPhaseSystems.Pairs.CollidablePairHandler pair = new NarrowPhaseSystems.Pairs.CollidablePairHandler(World, key);
                 first.CollisionInformation.Events.Raise(first.CollisionInformation, second.CollisionInformation, pair);
