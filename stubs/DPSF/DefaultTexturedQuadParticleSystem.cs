@@ -25,7 +25,7 @@ namespace DPSF
         /// <summary>
         /// How far through its life the particle is, from 0 to 1.
         /// </summary>
-        public float NormalizedElapsedTime
+        internal float NormalizedElapsedTime
         {
             get { return Lifetime > 0 ? MathHelper.Clamp(ElapsedTime / Lifetime, 0, 1) : 1; }
         }
@@ -162,8 +162,8 @@ namespace DPSF
         public ParticleSystemEvents ParticleSystemEvents { get; private set; }
         public ParticleEmitter Emitter { get; private set; }
         public Matrix World { get; set; }
-        public Matrix View { get; private set; }
-        public Matrix Projection { get; private set; }
+        private Matrix View { get; set; }
+        private Matrix Projection { get; set; }
 
         /// <summary>
         /// Sets up drawing with the default texture, a plain white one.

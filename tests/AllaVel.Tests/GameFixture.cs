@@ -35,13 +35,7 @@ namespace AllaVel.Tests
             thread.Start();
             Do(() =>
             {
-                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-                {
-                    foreach (string file in store.GetFileNames())
-                    {
-                        store.DeleteFile(file);
-                    }
-                }
+                ScreenManagerFiles.DeleteAll();
                 game = new TestGame();
                 game.RunOneFrame();
             });
@@ -281,6 +275,20 @@ namespace AllaVel.Tests
 {
     public static class ScreenManagerFiles
     {
+        /// <summary>
+        /// Removes every save, option and time file from the game's isolated storage.
+        /// </summary>
+        public static void DeleteAll()
+        {
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                foreach (string file in store.GetFileNames())
+                {
+                    store.DeleteFile(file);
+                }
+            }
+        }
+
         /// <summary>
         /// Removes one file from the game's isolated storage, when it is there.
         /// </summary>

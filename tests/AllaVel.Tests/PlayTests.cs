@@ -166,7 +166,7 @@ namespace AllaVel.Tests
         [Fact]
         public void HazardsHurtWithARedFlashAndDeathOffersTheMenu()
         {
-            game.Do(() => DeleteSaves());
+            game.Do(() => ScreenManagerFiles.DeleteAll());
             GameplayScreen level = game.NewGame(1);
             MoveTo(level, new Vector3(66, 14, -60));
             game.FramesUntil(() => level.Camera.Health < 100);
@@ -185,7 +185,7 @@ namespace AllaVel.Tests
         [Fact]
         public void TheFlagFinishesTheLevelAndItsTimeIsKept()
         {
-            game.Do(() => DeleteSaves());
+            game.Do(() => ScreenManagerFiles.DeleteAll());
             GameplayScreen level = game.NewGame(1);
             game.Frames(60);
             MoveTo(level, new Vector3(69, 4.24f, -85));
@@ -202,7 +202,7 @@ namespace AllaVel.Tests
         [Fact]
         public void BackPausesAndSaveWritesTheLevelsSave()
         {
-            game.Do(() => DeleteSaves());
+            game.Do(() => ScreenManagerFiles.DeleteAll());
             GameplayScreen level = game.NewGame(1);
             game.Back();
             Assert.Equal(new[] { "Resume", "Save", "Exit" }, game.Get(() => game.Top<PauseMenu>().Buttons().Select(b => b.Text).ToArray()));
@@ -214,7 +214,7 @@ namespace AllaVel.Tests
         [Fact]
         public void LoadGameBringsBackTheSavedLevel()
         {
-            game.Do(() => DeleteSaves());
+            game.Do(() => ScreenManagerFiles.DeleteAll());
             GameplayScreen level = game.NewGame(1);
             MoveTo(level, new Vector3(65.5f, 4.24f, -66));
             game.Frames(30);
@@ -252,17 +252,6 @@ namespace AllaVel.Tests
             game.SetWindowActive(true);
             game.Frames(2);
             Assert.Equal(sound, game.Get(() => ThesisProject.OptionsManager.IsSoundEnabled));
-        }
-
-        private static void DeleteSaves()
-        {
-            using (System.IO.IsolatedStorage.IsolatedStorageFile store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
-            {
-                foreach (string file in store.GetFileNames())
-                {
-                    store.DeleteFile(file);
-                }
-            }
         }
     }
 }
