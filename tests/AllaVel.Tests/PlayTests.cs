@@ -65,6 +65,10 @@ namespace AllaVel.Tests
         {
             GameplayScreen level = game.NewGame(1);
             Vector3 start = game.Get(() => level.Camera.Position);
+            // The gesture engine raises only what is enabled; a horizontal drag would take the
+            // sideways free drags.
+            GestureType enabled = game.Get(() => TouchPanel.EnabledGestures);
+            Assert.Equal(GestureType.Tap | GestureType.FreeDrag | GestureType.DragComplete, enabled & (GestureType.Tap | GestureType.FreeDrag | GestureType.DragComplete | GestureType.HorizontalDrag));
 
             game.Input(false, Drag(200, 300, 0, 0));
             game.Input(false, Drag(200, 250, 0, -50));
@@ -197,6 +201,18 @@ namespace AllaVel.Tests
             string[] titles = game.Get(() => game.Top<LevelSelectMenu>().Buttons().Select(b => b.Text).ToArray());
             Assert.Matches(@"^Level 1\nTop 5 level times\n 1\. .* 0:0\d$", titles[0]);
             Assert.Equal("Level 2", titles[1]);
+        }
+
+        [Fact]
+        public void RestartAfterFinishingLevelTwoRestartsLevelTwo()
+        {
+            GameplayScreen level = game.NewGame(2);
+            MoveTo(level, new Vector3(60.5f, 2.74f, -87));
+            game.FramesUntil(() => game.Screens.Last() is LevelCompleteMenu);
+            game.TapButton<LevelCompleteMenu>("Restart Level");
+            game.FramesUntil(() => game.Screens.Length == 1 && game.Screens[0] is GameplayScreen && game.Screens[0] != level, 900);
+            Assert.IsType<LevelTwoScreen>(game.Screens[0]);
+            Assert.Equal(2, game.Get(() => ((GameplayScreen)game.Screens[0]).LevelInfo.Level));
         }
 
         [Fact]
