@@ -204,7 +204,7 @@ namespace AllaVel
         /// </summary>
         public bool IsLavaAtPosition(Vector3 position, Box box)
         {
-            foreach (EntityCollidable collidable in EntitiesUnderFeet(position, box, 1.5f))
+            foreach (EntityCollidable collidable in EntitiesUnderFeet(position, box, 1.5f, box.HalfWidth))
             {
                 CollisionTag tag = collidable.Tag as CollisionTag;
                 if (tag != null && tag.HurtsNPC && !tag.IsProjectile)
@@ -221,7 +221,9 @@ namespace AllaVel
         /// </summary>
         public bool IsGroundAtPosition(Vector3 position, Box box)
         {
-            foreach (EntityCollidable collidable in EntitiesUnderFeet(position, box, 0.25f))
+            // The box is narrower in depth than in width and turns to face the camera, so the
+            // ground must lie under its narrower half extent on every side.
+            foreach (EntityCollidable collidable in EntitiesUnderFeet(position, box, 0.25f, Math.Min(box.HalfWidth, box.Length / 2)))
             {
                 CollisionTag tag = collidable.Tag as CollisionTag;
                 if ((!collidable.Entity.IsDynamic && (tag == null || !tag.IsExplosion)) || (tag != null && tag.IsDynamicCube))
@@ -234,13 +236,13 @@ namespace AllaVel
 
         /// <summary>
         /// The bodies, other than the NPC, from the given depth below the feet up to just above
-        /// them.
+        /// them, within the given half extent of the position across the floor.
         /// </summary>
-        private List<EntityCollidable> EntitiesUnderFeet(Vector3 position, Box box, float depth)
+        private List<EntityCollidable> EntitiesUnderFeet(Vector3 position, Box box, float depth, float halfExtent)
         {
             float feet = position.Y - box.HalfHeight;
-            return OthersIn(box.Space, new BoundingBox(new Vector3(position.X - box.HalfWidth, feet - depth, position.Z - box.HalfWidth),
-                                                       new Vector3(position.X + box.HalfWidth, feet + 0.05f, position.Z + box.HalfWidth)));
+            return OthersIn(box.Space, new BoundingBox(new Vector3(position.X - halfExtent, feet - depth, position.Z - halfExtent),
+                                                       new Vector3(position.X + halfExtent, feet + 0.05f, position.Z + halfExtent)));
         }
 
         /// <summary>

@@ -107,6 +107,9 @@ namespace AllaVel.Tests
             Assert.False(game.Get(() => alien.IsSafe(new Vector3(73.5f, 4, -77.5f))), "lava");
             Assert.False(game.Get(() => alien.IsSafe(new Vector3(81.5f, 4, -77.5f))), "no ground");
             Assert.False(game.Get(() => alien.IsSafe(new Vector3(69.5f, 5, -77.5f))), "another floor");
+            // The ground must lie under the box's narrower half extent (0.2), not its half width.
+            Assert.True(game.Get(() => alien.IsSafe(new Vector3(76.5f, 4, -86.9f))), "just inside the edge");
+            Assert.False(game.Get(() => alien.IsSafe(new Vector3(76.5f, 4, -87.3f))), "just past the edge");
 
             // Out of the player's sight while reloading, the farther step from the player is better.
             game.Do(() => level.Camera.CameraCapsule.Position = new Vector3(69, 4.24f, 40));
