@@ -214,7 +214,7 @@ namespace AllaVel
 		private void HandleFleeState()
 		{
 			// Flee only raises a wall while the shared timer is past its cooldown; raising one
-			// resets the timer to 0, so at most one wall per 5 seconds.
+			// resets the timer to 0 and ends the loop, so at most one wall per 5 seconds.
 			if (State == NPCState.Flee && ellapsedShootTime > COOL_DOWN_TIME)
 			{
 				RayCastResult result;
@@ -235,10 +235,10 @@ namespace AllaVel
 							Vector3 componentSize = new Vector3(1.01f, 0.9f, 1.01f);
 
 							// Despite the names, "max" is the lower corner and "min" the upper
-							// one; each is half of componentSize from the point 1.5 units behind
-							// the alien.
-							Vector3 max = CollisionBox.Position + 1.5f * World.Backward - (componentSize * 0.5f);
-							Vector3 min = CollisionBox.Position + 1.5f * World.Backward + (componentSize * 0.5f);
+							// one; each is half of componentSize from the point 1.5 units in
+							// front of the alien, where the wall is built.
+							Vector3 max = CollisionBox.Position + 1.5f * World.Forward - (componentSize * 0.5f);
+							Vector3 min = CollisionBox.Position + 1.5f * World.Forward + (componentSize * 0.5f);
 
 							boundingBox.Min = max;
 							boundingBox.Max = min;
@@ -254,6 +254,7 @@ namespace AllaVel
 									LevelManager.PillarPositions);
 
 								ellapsedShootTime = 0;
+								break;
 							}
 						}
 					}

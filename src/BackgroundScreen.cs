@@ -71,9 +71,9 @@ namespace AllaVel
             // update never treats this background as covered.
             base.Update(gameTime, otherScreenHasFocus, false);
 
-            // When the animator reaches frame 21, it pauses for 500 ms. During the pause the
+            // When the animator reaches frame 21, it pauses for 500 ms once. During the pause the
             // sprite sheet is neither advanced nor drawn.
-            if (animator.CURRENT_FRAME == 21)
+            if (animator.CURRENT_FRAME == 21 && ellapsedTime == 0.0f)
             {
                 doWait = true;
             }
@@ -82,12 +82,14 @@ namespace AllaVel
                 ellapsedTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
                 if (ellapsedTime > 500f)
                 {
-                    // The wait is cleared in the same frame the animator gets its next update. If
-                    // the order were reversed, a frame still at 21 would restart the wait every
-                    // time.
+                    // The wait time is kept until the animator leaves frame 21, so the updates
+                    // that frame still needs do not start the wait again.
                     doWait = false;
-                    ellapsedTime = 0.0f;
                 }
+            }
+            else if (animator.CURRENT_FRAME != 21)
+            {
+                ellapsedTime = 0.0f;
             }
 
             if (!doWait)

@@ -315,14 +315,17 @@ namespace AllaVel
         /// </summary>
         public override void Dispose()
         {
-            // The guard stops a second call from removing the box again or spawning another
-            // explosion.
+            // The guard stops a second call from removing the box again, spawning another
+            // explosion or releasing the buffers twice.
             if (!IsDisposed)
             {
                 space.Remove(CollisionBox);
 
                 //create explosion on box disposal
                 ThesisProject.ScreenManager.LevelManager.GenerateExplosion(CollisionBox.Position, Vector2.One * 1.5f, false);
+
+                vertexBuffer.Dispose();
+                indexBuffer.Dispose();
             }
             // This is set even when already disposed, so repeated calls are harmless.
             IsDisposed = true;

@@ -60,8 +60,8 @@ namespace AllaVel
                 // is the stride Draw uses.
                 for (int c = 0; c <= cols; c++)
                 {
-                    // The c == 0 pair makes the left edge; later pairs use c + 1, so the strip
-                    // advances one cell per pair.
+                    // The c == 0 pair makes the left edge; each later pair stands at c, so the
+                    // strip advances one cell per pair and ends at the box's far edge.
                     if (c == 0)
                     {
 
@@ -70,8 +70,8 @@ namespace AllaVel
                     }
                     else
                     {
-                        vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)((c + 1) * Scale), (float)(r * Scale), position.Y), Vector3.Up, new Vector2((float)((c + 1) * Scale), (float)((r + 1) * Scale))));
-                        vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)((c + 1) * Scale), (float)((r + 1) * Scale), position.Y), Vector3.Up, new Vector2((float)((c + 1) * Scale), (float)(r * Scale))));
+                        vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)(c * Scale), (float)(r * Scale), position.Y), Vector3.Up, new Vector2((float)(c * Scale), (float)((r + 1) * Scale))));
+                        vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)(c * Scale), (float)((r + 1) * Scale), position.Y), Vector3.Up, new Vector2((float)(c * Scale), (float)(r * Scale))));
                     }
 
                 }
@@ -189,6 +189,13 @@ namespace AllaVel
 
         public override void Dispose()
         {
+            // The box leaves the physics space and the buffer is released once.
+            if (!IsDisposed)
+            {
+                CollisionBox.Space.Remove(CollisionBox);
+                VertexBuffer.Dispose();
+            }
+            IsDisposed = true;
         }
 
         public override void Serialize(System.Xml.Linq.XElement entities)

@@ -76,12 +76,17 @@ namespace AllaVel
 
             skyBox = InitializeSkyBox(Camera);
 
-            // for HUD
-            HUDManager = new HUDManager(ScreenManager, Content, Camera, levelStartTime);
+            // The HUD and the level are built on the first activation only, so a later one keeps
+            // the level's bodies in the physics space once and the HUD timer running.
+            if (LevelManager == null)
+            {
+                // for HUD
+                HUDManager = new HUDManager(ScreenManager, Content, Camera, levelStartTime);
 
-            // Created after the HUD, once Content exists, because it loads level assets through
-            // it.
-            LevelManager = new LevelManager(this, Content, Space);
+                // Created after the HUD, once Content exists, because it loads level assets
+                // through it.
+                LevelManager = new LevelManager(this, Content, Space);
+            }
 
             ScreenManager.Game.ResetElapsedTime();
         }

@@ -138,9 +138,14 @@ namespace AllaVel
             XElement gameScreens = new XElement("Screens");
             foreach (GameScreen screen in screensToLoad)
             {
-                gameScreens.Add(new XAttribute("Class", screen.GetType().Name));
-                // Each child screen writes its attributes into the same element passed in here.
-                screen.Serialize(xElement);
+                // Null entries are skipped, as Update skips them.
+                if (screen != null)
+                {
+                    // Each child screen writes its attributes into an element of its own.
+                    XElement screenElement = new XElement("Screen", new XAttribute("Class", screen.GetType().Name));
+                    screen.Serialize(screenElement);
+                    gameScreens.Add(screenElement);
+                }
             }
             xElement.Add(gameScreens);
         }

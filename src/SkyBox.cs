@@ -84,9 +84,8 @@ namespace AllaVel
             Matrix rT = Matrix.CreateRotationY(0);
             Matrix rP = Matrix.CreateRotationX(0);
             Matrix tT = Matrix.CreateTranslation(0, 0, 0);
-            // Follows only the camera's horizontal position; the Y input is used as Z with its
-            // sign flipped.
-            Matrix tP = Matrix.CreateTranslation(camera.Position.X, 0, -camera.Position.Y);
+            // Follows only the camera's horizontal position, X and Z.
+            Matrix tP = Matrix.CreateTranslation(camera.Position.X, 0, camera.Position.Z);
 
             // Each face applies its own rotations on top of whatever the previous face left in rT
             // and rP. Later faces reset only the ones they need, so the case order matters.

@@ -100,6 +100,11 @@ namespace AllaVel
             {
                 soundEffect = content.Load<SoundEffect>(song);
             }
+            // The previous instance is released before the next one takes its place.
+            if (playingSoundEffect != null)
+            {
+                playingSoundEffect.Dispose();
+            }
             playingSoundEffect = soundEffect.CreateInstance();
             playingSoundEffect.Play();
         }
@@ -115,6 +120,7 @@ namespace AllaVel
             {
                 playingSoundEffect.Stop();
                 playingSoundEffect.Dispose();
+                playingSoundEffect = null;
             }
             else
             {

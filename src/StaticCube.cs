@@ -287,7 +287,13 @@ namespace AllaVel
             vertexData = vertexDataTemp.ToArray();
             indexData = indexDataTemp.ToArray();
 
-            // Create the vertex and index buffers sized for the data
+            // Create the vertex and index buffers sized for the data, releasing the ones an
+            // earlier call made
+            if (vertexBuffer != null)
+            {
+                vertexBuffer.Dispose();
+                indexBuffer.Dispose();
+            }
             vertexBuffer = new VertexBuffer(graphicsDevice, typeof(VertexPositionNormalTexture), vertexData.Length, BufferUsage.WriteOnly);
             indexBuffer = new IndexBuffer(graphicsDevice, IndexElementSize.SixteenBits, indexData.Length, BufferUsage.WriteOnly);
         }

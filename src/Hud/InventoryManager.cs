@@ -106,6 +106,11 @@ namespace AllaVel.Hud
         public void Remove(Inventory item)
         {
             inventory.Remove(item);
+            // A removed selection passes to the first item left, which is drawn and takes taps.
+            if (item == selectedItem && inventory.Count > 0)
+            {
+                selectedItem = inventory[0];
+            }
         }
 
         public void SetActiveInventory(Inventory item)

@@ -48,9 +48,15 @@ namespace ThesisProject
             SubDivides = 0;
             CurrentSamplerState = SamplerState.LinearWrap;
             CurrentGraphicsQuality = GraphicsQuality.Low;
-            // If the saved file is corrupt, LoadOptions deletes it and rethrows, and the exception
-            // then surfaces from this static constructor.
-            LoadOptions();
+            // If the saved file is corrupt, LoadOptions deletes it and rethrows; the exception is
+            // caught here, so the game starts with the defaults rather than losing this type.
+            try
+            {
+                LoadOptions();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public static OptionsManager GetInstance(ScreenManager screenManager)

@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Input;
 using System.Collections.Generic;
 using System.IO;
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Input.Touch;
 using AllaVel;
@@ -544,7 +545,7 @@ namespace ThesisProject
                         XElement levelElement = xDocument.Root.Element("Level");
 
                         string fileFromSave = levelElement.Attribute("File").Value;
-                        double timeFromSave = Convert.ToDouble(levelElement.Attribute("Time").Value);
+                        double timeFromSave = Convert.ToDouble(levelElement.Attribute("Time").Value, CultureInfo.InvariantCulture);
 
                         // Load correct level, with correct time, and with correct camera positions
                         if (fileFromSave.Equals(GameplayScreen.LevelOneFileName))
@@ -634,22 +635,22 @@ namespace ThesisProject
         public static Matrix XElementToMatrix(XElement xElement, string prefix)
         {
             Matrix matrix = Matrix.Identity;
-            matrix.M11 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M11").Value);
-            matrix.M12 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M12").Value);
-            matrix.M13 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M13").Value);
-            matrix.M14 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M14").Value);
-            matrix.M21 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M21").Value);
-            matrix.M22 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M22").Value);
-            matrix.M23 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M23").Value);
-            matrix.M24 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M24").Value);
-            matrix.M31 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M31").Value);
-            matrix.M32 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M32").Value);
-            matrix.M33 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M33").Value);
-            matrix.M34 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M34").Value);
-            matrix.M41 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M41").Value);
-            matrix.M42 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M42").Value);
-            matrix.M43 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M43").Value);
-            matrix.M44 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M44").Value);
+            matrix.M11 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M11").Value, CultureInfo.InvariantCulture);
+            matrix.M12 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M12").Value, CultureInfo.InvariantCulture);
+            matrix.M13 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M13").Value, CultureInfo.InvariantCulture);
+            matrix.M14 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M14").Value, CultureInfo.InvariantCulture);
+            matrix.M21 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M21").Value, CultureInfo.InvariantCulture);
+            matrix.M22 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M22").Value, CultureInfo.InvariantCulture);
+            matrix.M23 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M23").Value, CultureInfo.InvariantCulture);
+            matrix.M24 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M24").Value, CultureInfo.InvariantCulture);
+            matrix.M31 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M31").Value, CultureInfo.InvariantCulture);
+            matrix.M32 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M32").Value, CultureInfo.InvariantCulture);
+            matrix.M33 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M33").Value, CultureInfo.InvariantCulture);
+            matrix.M34 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M34").Value, CultureInfo.InvariantCulture);
+            matrix.M41 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M41").Value, CultureInfo.InvariantCulture);
+            matrix.M42 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M42").Value, CultureInfo.InvariantCulture);
+            matrix.M43 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M43").Value, CultureInfo.InvariantCulture);
+            matrix.M44 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M44").Value, CultureInfo.InvariantCulture);
             return matrix;
         }
 
@@ -661,9 +662,9 @@ namespace ThesisProject
         public static Vector3 XElementToVector3(XElement xElement, string preFix)
         {
             Vector3 vec = Vector3.Zero;
-            vec.X = (float)Convert.ToDouble(xElement.Attribute(preFix + "X").Value);
-            vec.Y = (float)Convert.ToDouble(xElement.Attribute(preFix + "Y").Value);
-            vec.Z = (float)Convert.ToDouble(xElement.Attribute(preFix + "Z").Value);
+            vec.X = (float)Convert.ToDouble(xElement.Attribute(preFix + "X").Value, CultureInfo.InvariantCulture);
+            vec.Y = (float)Convert.ToDouble(xElement.Attribute(preFix + "Y").Value, CultureInfo.InvariantCulture);
+            vec.Z = (float)Convert.ToDouble(xElement.Attribute(preFix + "Z").Value, CultureInfo.InvariantCulture);
             return vec;
         }
 

@@ -35,6 +35,15 @@ namespace AllaVel.Tests
             });
         }
 
+        /// <summary>
+        /// How many cubes the level has raised in play.
+        /// </summary>
+        private int WallCubes()
+        {
+            return game.Get(() => ((System.Collections.IList)typeof(StaticCube)
+                .GetField("SerializedCubeStates", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Count);
+        }
+
         [Fact]
         public void AliensCooperateFetchCratesAndAttack()
         {
@@ -71,17 +80,24 @@ namespace AllaVel.Tests
             }
             Assert.Equal(NPCState.Flee, game.Get(() => solo.State));
 
-            int cubes = game.Get(() => level.LevelManager.DrawableEntities.OfType<StaticCube>().Count());
             game.Frames(120);
-            // Once the shared cooldown is over, a shot on its way makes it raise a wall.
-            Shoot(level, solo, 6);
-            game.FramesUntil(() => level.LevelManager.DrawableEntities.OfType<StaticCube>().Count() > cubes, 60);
-
-            Shoot(level, solo, -2);
+            int cubes = WallCubes();
+            // Once the shared cooldown is over, a shot on its way makes it raise a wall in front,
+            // but not while that spot is taken, here by the player.
+            Vector3 player = game.Get(() => level.Camera.CameraCapsule.Position);
+            game.Do(() => level.Camera.CameraCapsule.Position = solo.CollisionBox.Position + 1.5f * Vector3.Normalize(player - solo.CollisionBox.Position));
+            Shoot(level, solo, -3);
             game.FramesUntil(() => solo.Health == 20, 60);
             game.Frames(20);
-            Shoot(level, solo, -2);
+            Assert.Equal(cubes, WallCubes());
+
+            // Two shots on their way raise one wall.
+            game.Do(() => level.Camera.CameraCapsule.Position = player);
+            Shoot(level, solo, 6);
+            Shoot(level, solo, -3);
             game.FramesUntil(() => solo.IsDisposed, 60);
+            game.Frames(30);
+            Assert.Equal(cubes + LevelManager.PillarPositions.Length, WallCubes());
             Assert.DoesNotContain(solo, game.Get(() => AlienNPC.Aliens.ToArray()));
         }
     

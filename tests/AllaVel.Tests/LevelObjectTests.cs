@@ -43,6 +43,27 @@ namespace AllaVel.Tests
                 .OrderBy(c => Vector3.Distance(c.CollisionBox.Position, new Vector3(67.5f, 3.5f, -76.5f))).First());
             game.Do(() => level.LevelManager.GenerateProjectile(Vector3.Forward, brick.CollisionBox.Position + Vector3.Backward * 2, 17, true));
             game.FramesUntil(() => brick.IsDisposed, 30);
+
+            // Once awake, it sleeps when the player is farther than 30 units, even in plain sight
+            // over the wall behind the start.
+            object spawner = game.Get(() => level.LevelManager.DrawableEntities.OfType<global::AllaVel.Level.Geometry.Entity.AllaVel.DynamicCubeSpawnPoint>().Single());
+            System.Reflection.FieldInfo sleeping = spawner.GetType().GetField("IsSleeping", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            game.FramesUntil(() => !(bool)sleeping.GetValue(spawner), 60);
+            DynamicCube[] crates = null;
+            for (int frame = 0; frame < 160; frame++)
+            {
+                if (frame == 35)
+                {
+                    crates = game.Get(() => level.LevelManager.DrawableEntities.OfType<DynamicCube>().ToArray());
+                }
+                game.Do(() =>
+                {
+                    level.Camera.CameraCapsule.Position = new Vector3(61, 12, -45);
+                    level.Camera.CameraCapsule.LinearVelocity = Vector3.Zero;
+                });
+                game.Frames(1);
+            }
+            Assert.Empty(game.Get(() => level.LevelManager.DrawableEntities.OfType<DynamicCube>().Except(crates).ToArray()));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -110,6 +111,22 @@ namespace AllaVel.Tests
             Assert.Equal(!showFps, game.Get(() => OptionsManager.ShowFPS));
             Assert.Equal(!sound, game.Get(() => OptionsManager.IsSoundEnabled));
             Assert.Equal((GraphicsQuality)(((int)quality + 1) % 3), game.Get(() => OptionsManager.CurrentGraphicsQuality));
+
+            // A broken options file gives way to the defaults when the options are first used,
+            // here by a fresh copy of the game's code.
+            game.Do(() =>
+            {
+                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                using (IsolatedStorageFileStream stream = store.CreateFile(ScreenManager.SavedOptionsFilename))
+                {
+                    stream.WriteByte((byte)'<');
+                }
+            });
+            System.Runtime.Loader.AssemblyLoadContext fresh = new System.Runtime.Loader.AssemblyLoadContext("Fresh", true);
+            Type options = fresh.LoadFromAssemblyPath(typeof(OptionsManager).Assembly.Location).GetType(typeof(OptionsManager).FullName);
+            Assert.True((bool)options.GetProperty("ShowFPS").GetValue(null));
+            fresh.Unload();
+            Assert.False(ScreenManager.FileExists(ScreenManager.SavedOptionsFilename));
 
             game.Do(() =>
             {

@@ -53,6 +53,20 @@ namespace AllaVel.Tests
                 game.Get(() => level.HUDManager.InventoryManager.Items().Select(i => i.GetType()).ToArray()));
             Assert.Equal(100, game.Get(() => level.Camera.Health));
 
+            // Activating the screen again keeps its level and the running time.
+            LevelManager levelManager = game.Get(() => level.LevelManager);
+            game.Frames(30);
+            game.Do(() => level.Activate());
+            Assert.Same(levelManager, game.Get(() => level.LevelManager));
+            Assert.True(game.Get(() => level.HUDManager.LevelTime) > 0.9);
+
+            // Removing the selected item selects one that is left.
+            InventoryManager inventory = game.Get(() => level.HUDManager.InventoryManager);
+            game.Do(() => inventory.Remove(inventory.Items()[0]));
+            System.Xml.Linq.XElement saved = new System.Xml.Linq.XElement("Save");
+            game.Do(() => inventory.Serialize(saved));
+            Assert.Equal("true", saved.Element("Inventory").Attribute("isSelected").Value);
+
             // Drawn in list order: the solid entities first, then the billboards from the farthest.
             DrawableEntity[] order = game.Get(() => level.LevelManager.DrawableEntities.ToArray());
             int firstBillboard = System.Array.FindIndex(order, e => e is Billboard);
@@ -77,6 +91,10 @@ namespace AllaVel.Tests
             Vector3 walked = game.Get(() => level.Camera.Position);
             Assert.True(start.Z - walked.Z > 1, "walked forward from " + start + " to " + walked);
             Assert.Equal(start.X, walked.X, 1);
+            // The sky box follows the player across the floor.
+            object skyBox = typeof(GameplayScreen).GetField("skyBox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(level);
+            Microsoft.Xna.Framework.Graphics.BasicEffect sky = (Microsoft.Xna.Framework.Graphics.BasicEffect)typeof(SkyBox).GetField("effect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(skyBox);
+            Assert.Equal(walked.Z, game.Get(() => sky.World.Translation.Z), 1);
 
             game.Input(false, Drag(600, 300, -100, 0));
             game.Input(false, DragComplete());
@@ -195,6 +213,10 @@ namespace AllaVel.Tests
             MoveTo(level, new Vector3(69, 4.24f, -85));
             game.FramesUntil(() => game.Screens.Last() is LevelCompleteMenu);
             game.TapButton<LevelCompleteMenu>("Main Menu");
+            // The loading screen it leaves through, holding an empty entry, saves each screen.
+            System.Xml.Linq.XElement loading = new System.Xml.Linq.XElement("Screen");
+            game.Do(() => game.Top<LoadingScreen>().Serialize(loading));
+            Assert.Equal(new[] { "BackgroundScreen", "MainMenu" }, loading.Element("Screens").Elements().Select(e => e.Attribute("Class").Value));
             game.FramesUntil(() => game.Screens.Last() is MainMenu);
             game.TapButton<MainMenu>("Play");
             game.FramesUntil(() => game.Screens.Last() is LevelSelectMenu);
@@ -244,7 +266,17 @@ namespace AllaVel.Tests
             game.ToMainMenu();
             game.TapButton<MainMenu>("Play");
             game.TapButton<LevelSelectMenu>("Level 1");
-            game.TapButton<GameplaySelectMenu>("Load Game");
+            // Read where a comma is the decimal mark.
+            System.Globalization.CultureInfo culture = game.Get(() => System.Globalization.CultureInfo.CurrentCulture);
+            game.Do(() => System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE"));
+            try
+            {
+                game.TapButton<GameplaySelectMenu>("Load Game");
+            }
+            finally
+            {
+                game.Do(() => System.Globalization.CultureInfo.CurrentCulture = culture);
+            }
             game.FramesUntil(() => game.Screens.Length == 1 && game.Screens[0] is LevelOneScreen && game.Screens[0] != level, 900);
             GameplayScreen loaded = (GameplayScreen)game.Screens[0];
 

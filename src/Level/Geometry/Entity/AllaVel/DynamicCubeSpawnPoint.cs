@@ -52,8 +52,8 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel {
                 RayCastResult result;
 
                 // The ray points from the spawner toward the camera capsule and stops at 30 units;
-                // if nothing is hit, IsSleeping keeps its previous value.
-                if (space.RayCast(new Microsoft.Xna.Framework.Ray(spawnPosition, camPosition - spawnPosition), 30f, out result)) {
+                // if nothing is hit, the player is out of range and the spawner sleeps.
+                if (space.RayCast(new Microsoft.Xna.Framework.Ray(spawnPosition, Vector3.Normalize(camPosition - spawnPosition)), 30f, out result)) {
                     EntityCollidable hitEntity = result.HitObject as EntityCollidable;
                     // was our player hit first...
                     // ....then spawn me bro.
@@ -64,6 +64,8 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel {
 
 
                 }
+                else
+                    IsSleeping = true;
 
                 // The check timer resets whether or not the ray hit anything.
                 ellapsedSleepTimeCheck = 0;
