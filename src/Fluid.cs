@@ -60,20 +60,10 @@ namespace AllaVel
                 // is the stride Draw uses.
                 for (int c = 0; c <= cols; c++)
                 {
-                    // The c == 0 pair makes the left edge; each later pair stands at c, so the
-                    // strip advances one cell per pair and ends at the box's far edge.
-                    if (c == 0)
-                    {
-
-                        vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)(c * Scale), (float)(r * Scale), position.Y), Vector3.Up, new Vector2((float)(c * Scale), (float)((r + 1) * Scale))));
-                        vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)(c * Scale), (float)((r + 1) * Scale), position.Y), Vector3.Up, new Vector2((float)(c * Scale), (float)(r * Scale))));
-                    }
-                    else
-                    {
-                        vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)(c * Scale), (float)(r * Scale), position.Y), Vector3.Up, new Vector2((float)(c * Scale), (float)((r + 1) * Scale))));
-                        vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)(c * Scale), (float)((r + 1) * Scale), position.Y), Vector3.Up, new Vector2((float)(c * Scale), (float)(r * Scale))));
-                    }
-
+                    // Each pair stands at c, from the left edge at c == 0 to the box's far edge,
+                    // so the strip advances one cell per pair.
+                    vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)(c * Scale), (float)(r * Scale), position.Y), Vector3.Up, new Vector2((float)(c * Scale), (float)((r + 1) * Scale))));
+                    vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)(c * Scale), (float)((r + 1) * Scale), position.Y), Vector3.Up, new Vector2((float)(c * Scale), (float)(r * Scale))));
                 }
             }
 
