@@ -234,14 +234,13 @@ namespace AllaVel
 							BoundingBox boundingBox = new BoundingBox();
 							Vector3 componentSize = new Vector3(1.01f, 0.9f, 1.01f);
 
-							// Despite the names, "max" is the lower corner and "min" the upper
-							// one; each is half of componentSize from the point 1.5 units in
+							// Each corner is half of componentSize from the point 1.5 units in
 							// front of the alien, where the wall is built.
-							Vector3 max = CollisionBox.Position + 1.5f * World.Forward - (componentSize * 0.5f);
-							Vector3 min = CollisionBox.Position + 1.5f * World.Forward + (componentSize * 0.5f);
+							Vector3 min = CollisionBox.Position + 1.5f * World.Forward - (componentSize * 0.5f);
+							Vector3 max = CollisionBox.Position + 1.5f * World.Forward + (componentSize * 0.5f);
 
-							boundingBox.Min = max;
-							boundingBox.Max = min;
+							boundingBox.Min = min;
+							boundingBox.Max = max;
 
 							bool isPositionOccupied = aiHelper.IsPositionOccupied(space, boundingBox);
 

@@ -100,7 +100,7 @@ namespace AllaVel
                             var ib = new ImageButton(soundIcon, ToContentCreditFormat(contentTag));
                             // songName and ib are declared inside the loop, so each handler plays
                             // its own sound.
-                            ib.Tapped += (param0, param1) =>
+                            ib.Tapped += (sender, e) =>
                             {
                                 if (ib.IsTapable)
                                 {

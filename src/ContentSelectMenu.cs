@@ -12,17 +12,17 @@ namespace AllaVel
         {
             // Added in the constructor so the base Activate stacks them top to bottom in this
             // order.
-            Button button1 = new Button("Textures");
-            button1.Tapped += new System.EventHandler<System.EventArgs>(texturesButton_Tapped);
-            MenuButtons.Add(button1);
+            Button texturesButton = new Button("Textures");
+            texturesButton.Tapped += new System.EventHandler<System.EventArgs>(texturesButton_Tapped);
+            MenuButtons.Add(texturesButton);
 
-            Button button2 = new Button("HUD Elements");
-            button2.Tapped += new System.EventHandler<System.EventArgs>(hudElementButton_Tapped);
-            MenuButtons.Add(button2);
+            Button hudElementButton = new Button("HUD Elements");
+            hudElementButton.Tapped += new System.EventHandler<System.EventArgs>(hudElementButton_Tapped);
+            MenuButtons.Add(hudElementButton);
 
-            Button button3 = new Button("Sounds");
-            button3.Tapped += new System.EventHandler<System.EventArgs>(soundsButton_Tapped);
-            MenuButtons.Add(button3);
+            Button soundsButton = new Button("Sounds");
+            soundsButton.Tapped += new System.EventHandler<System.EventArgs>(soundsButton_Tapped);
+            MenuButtons.Add(soundsButton);
         }
 
 

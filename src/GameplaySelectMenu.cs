@@ -20,9 +20,9 @@ namespace AllaVel
             IsPopup = true;
             TitleColor = Microsoft.Xna.Framework.Color.White;
 
-            Button SingleButton = new Button("New Game");
-            SingleButton.Tapped += new EventHandler<EventArgs>(playSPButton_Tapped);
-            MenuButtons.Add(SingleButton);
+            Button newGameButton = new Button("New Game");
+            newGameButton.Tapped += new EventHandler<EventArgs>(playSPButton_Tapped);
+            MenuButtons.Add(newGameButton);
 
 
             Button loadButton = new Button("Load Game");
@@ -58,7 +58,7 @@ namespace AllaVel
         /// <summary>
         /// Event handler for when the Play Single Player Menu entry is selected.
         /// </summary>
-        void PlayerSinglePlayer()
+        void PlaySinglePlayer()
         {
             SoundManager.PauseMenuMusic();
 
@@ -78,7 +78,7 @@ namespace AllaVel
 
         void playSPButton_Tapped(object sender, EventArgs e)
         {
-            PlayerSinglePlayer();
+            PlaySinglePlayer();
         }
 
         #region Handle Input

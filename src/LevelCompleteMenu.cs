@@ -23,15 +23,15 @@ namespace AllaVel
             // fully appears.
             TransitionOnTime = System.TimeSpan.FromSeconds(3.0);
 
-            Button button1 = new Button("Main Menu");
-            button1.timeToMakeTapable = 0;
-            button1.Tapped += new System.EventHandler<System.EventArgs>(mainMenuButton_Tapped);
-            MenuButtons.Add(button1);
+            Button mainMenuButton = new Button("Main Menu");
+            mainMenuButton.timeToMakeTapable = 0;
+            mainMenuButton.Tapped += new System.EventHandler<System.EventArgs>(mainMenuButton_Tapped);
+            MenuButtons.Add(mainMenuButton);
 
-            Button button2 = new Button("Restart Level");
-            button2.timeToMakeTapable = 0;
-            button2.Tapped += new System.EventHandler<System.EventArgs>(restartButton_Tapped);
-            MenuButtons.Add(button2);
+            Button restartButton = new Button("Restart Level");
+            restartButton.timeToMakeTapable = 0;
+            restartButton.Tapped += new System.EventHandler<System.EventArgs>(restartButton_Tapped);
+            MenuButtons.Add(restartButton);
 
             TitleColor = Color.White;
             // A fixed scale replaces the TextScale-based default from MenuScreen.

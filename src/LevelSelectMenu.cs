@@ -66,11 +66,11 @@ namespace AllaVel
 
                 screenWidth = ScreenManager.Game.GraphicsDevice.Viewport.Width;
 
-                Texture2D leveL1 = content.Load<Texture2D>("Level/level1Pic");
-                Texture2D leveL2 = content.Load<Texture2D>("Level/level2Pic");
+                Texture2D level1Pic = content.Load<Texture2D>("Level/level1Pic");
+                Texture2D level2Pic = content.Load<Texture2D>("Level/level2Pic");
 
-                levelOneImgButton = new ImageButton(leveL1, 1);
-                levelTwoImgButton = new ImageButton(leveL2, 2);
+                levelOneImgButton = new ImageButton(level1Pic, 1);
+                levelTwoImgButton = new ImageButton(level2Pic, 2);
 
 
                 MenuButtons.Add(levelOneImgButton);

@@ -11,19 +11,19 @@ namespace AllaVel
         public MainMenu()
             : base("")
         {
-            Button playGame = new Button("Play");
-            playGame.Tapped += playButton_Tapped;
+            Button playButton = new Button("Play");
+            playButton.Tapped += playButton_Tapped;
 
-            MenuButtons.Add(playGame);
+            MenuButtons.Add(playButton);
 
-            Button optionsGame = new Button("Options");
-            optionsGame.Tapped += optionsButton_Tapped;
+            Button optionsButton = new Button("Options");
+            optionsButton.Tapped += optionsButton_Tapped;
 
-            MenuButtons.Add(optionsGame);
+            MenuButtons.Add(optionsButton);
 
-            Button contentCreditGame = new Button("Credits");
-            contentCreditGame.Tapped += contentCreditButton_Tapped;
-            MenuButtons.Add(contentCreditGame);
+            Button contentCreditButton = new Button("Credits");
+            contentCreditButton.Tapped += contentCreditButton_Tapped;
+            MenuButtons.Add(contentCreditButton);
 
             TitleColor = Color.White;
         }

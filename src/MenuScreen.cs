@@ -114,14 +114,14 @@ namespace AllaVel
         /// </summary>
         public override void HandleInput(GameTime gameTime, ThesisProject.InputState input)
         {
-            //cReturning back.
+            // Returning back.
             if (menuCancel.Evaluate(input))
             {
                 // The base does nothing on cancel; each subclass decides where to go back to.
                 OnCancel(this, new EventArgs());
             }
 
-            //cInput driven menu.
+            // Input driven menu.
             foreach (var entry in input.Gestures)
             {
                 if (GestureType.Tap == entry.GestureType)

@@ -178,11 +178,11 @@ namespace ThesisProject
                 XElement rootElement = new XElement(ScreenManager.SavedOptionsFilename);
                 document.Add(rootElement);
 
-                XElement bestTimeElement = new XElement("Options");
-                bestTimeElement.Add(new XAttribute("ShowFPS", ShowFPS.ToString()));
-                bestTimeElement.Add(new XAttribute("SoundEnabled", isSoundEnabled.ToString()));
-                bestTimeElement.Add(new XAttribute("GraphicsQuality", CurrentGraphicsQuality.ToString()));
-                rootElement.Add(bestTimeElement);
+                XElement optionsElement = new XElement("Options");
+                optionsElement.Add(new XAttribute("ShowFPS", ShowFPS.ToString()));
+                optionsElement.Add(new XAttribute("SoundEnabled", isSoundEnabled.ToString()));
+                optionsElement.Add(new XAttribute("GraphicsQuality", CurrentGraphicsQuality.ToString()));
+                rootElement.Add(optionsElement);
 
                 // CreateFile overwrites any earlier file.
                 using (IsolatedStorageFileStream stream = storageFile.CreateFile(ScreenManager.SavedOptionsFilename))
@@ -206,14 +206,14 @@ namespace ThesisProject
                     using (IsolatedStorageFileStream stream = storageFile.OpenFile(ScreenManager.SavedOptionsFilename, System.IO.FileMode.Open))
                     {
                         XDocument document = XDocument.Load(stream);
-                        XElement bestTimeElement = document.Root.Element("Options");
+                        XElement optionsElement = document.Root.Element("Options");
 
                         // A missing attribute or Options element throws here. Booleans are written
                         // with bool.ToString, which Convert.ToBoolean reads back. The enum is
                         // parsed without regard to case.
-                        ShowFPS = Convert.ToBoolean(bestTimeElement.Attribute("ShowFPS").Value);
-                        isSoundEnabled = Convert.ToBoolean(bestTimeElement.Attribute("SoundEnabled").Value);
-                        CurrentGraphicsQuality = (GraphicsQuality)Enum.Parse(typeof(GraphicsQuality), bestTimeElement.Attribute("GraphicsQuality").Value, true);
+                        ShowFPS = Convert.ToBoolean(optionsElement.Attribute("ShowFPS").Value);
+                        isSoundEnabled = Convert.ToBoolean(optionsElement.Attribute("SoundEnabled").Value);
+                        CurrentGraphicsQuality = (GraphicsQuality)Enum.Parse(typeof(GraphicsQuality), optionsElement.Attribute("GraphicsQuality").Value, true);
                     }
                 }
                 catch (Exception)

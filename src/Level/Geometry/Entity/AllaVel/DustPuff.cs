@@ -26,7 +26,7 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel {
         private const int TIME_PER_FRAME = 30;
         private const bool isSperical = true;
 
-        double ellapsedShootTime;
+        double ellapsedTime;
 
         public DustPuff(FirstPersonCamera camera, Texture2D animationTexture, Vector3 position, Vector2 size, Space space) : base(camera, animationTexture, position, size, space, FRAMES_PER_TEXTURE, TIME_PER_FRAME, isSperical, false) {
             Initialize();
@@ -45,11 +45,11 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel {
         public override void Update(GameTime gameTime) {
 
 
-            ellapsedShootTime += gameTime.ElapsedGameTime.TotalMilliseconds;
+            ellapsedTime += gameTime.ElapsedGameTime.TotalMilliseconds;
 
             // Lifetime equals one pass through the animation: 30 * 45 = 1350 ms, after which the
             // object is flagged disposed.
-            if (ellapsedShootTime > TIME_PER_FRAME * FRAMES_PER_TEXTURE) {
+            if (ellapsedTime > TIME_PER_FRAME * FRAMES_PER_TEXTURE) {
                 this.Dispose();
             }
             base.Update(gameTime);

@@ -119,7 +119,7 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel {
         /// Rebuilds from XML written by Serialize; mass is parsed with Convert.ToInt32 and
         /// isSleeping with Convert.ToBoolean, so malformed values throw.
         /// </summary>
-        public DynamicCubeSpawnPoint(GraphicsDevice g, Space space, LevelManager levelManager, XElement entityState) {
+        public DynamicCubeSpawnPoint(GraphicsDevice graphicsDevice, Space space, LevelManager levelManager, XElement entityState) {
 
 
             Vector3 position = ThesisProject.ScreenManager.XElementToVector3(entityState, "position");
@@ -130,7 +130,7 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel {
 
              bool isSleeping =Convert.ToBoolean( entityState.Attribute("isSleeping").Value);
             
-            Initialize(g, position, texture, space, mass);
+            Initialize(graphicsDevice, position, texture, space, mass);
 
             // Set after Initialize so the saved awake state carries over instead of the default of
             // sleeping.

@@ -25,7 +25,7 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel
         /// Not read anywhere in this class.
         /// </summary>
         private const bool isSperical = true;
-        private double ellapsedShootTime; 
+        private double ellapsedTime; 
 
         /// <summary>
         /// Only when true is the player pushed; set from the projectile's IsFromPlayer flag at
@@ -71,11 +71,11 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel
 
         public override void Update(GameTime gameTime)
         {
-            ellapsedShootTime += gameTime.ElapsedGameTime.TotalMilliseconds;
+            ellapsedTime += gameTime.ElapsedGameTime.TotalMilliseconds;
 
             // Lifetime is 30 ms times 16 frames, that is 480 ms, which matches one pass of the
             // animation.
-            if (ellapsedShootTime > 30* FRAMES_PER_TEXTURE)
+            if (ellapsedTime > 30* FRAMES_PER_TEXTURE)
             {
                Dispose(); 
             }

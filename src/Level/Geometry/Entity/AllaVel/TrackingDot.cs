@@ -31,7 +31,7 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel {
         private const int ALIVE_TIME = 1000;
         private const bool isSperical = true;
 
-        double ellapsedShootTime;
+        double ellapsedTime;
 
         public TrackingDot(FirstPersonCamera camera, Texture2D texture, Vector3 position, Vector2 size, Space space, Vector3 color) : base(camera, texture, position, size, space, FRAMES_PER_TEXTURE, TIME_PER_FRAME, isSperical, false) {
             Initialize(space, color);
@@ -54,9 +54,9 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel {
 
 
 
-            ellapsedShootTime += gameTime.ElapsedGameTime.TotalMilliseconds;
+            ellapsedTime += gameTime.ElapsedGameTime.TotalMilliseconds;
 
-            if (ellapsedShootTime > ALIVE_TIME) {
+            if (ellapsedTime > ALIVE_TIME) {
                 this.Dispose();
             }
             base.Update(gameTime);
