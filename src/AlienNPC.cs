@@ -225,7 +225,7 @@ namespace AllaVel
 					// the projectile's own box.
 					Ray ray = new Ray(p.CollisionBox.Position + p.direction, p.direction);
 
-					if (CollisionBox.Space.RayCast(ray, 40, out result) == true)
+					if (CollisionBox.Space.RayCast(ray, 40, out result))
 					{
 						EntityCollidable obj = result.HitObject as EntityCollidable;
 

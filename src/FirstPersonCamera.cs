@@ -322,12 +322,9 @@ namespace AllaVel
 
                         if (colTag.HurtsPlayer)
                         {
-                            int dmg = colTag.Damage;
                             // Knockback goes along the hazard's own forward axis, not away from
                             // its centre.
-                            Vector3 temp = ec.WorldTransform.Matrix.Forward;
-
-                            HandleDamageTaken(dmg, temp * (float)colTag.velocityChangeMultipliyer);
+                            HandleDamageTaken(colTag.Damage, ec.WorldTransform.Matrix.Forward * colTag.velocityChangeMultipliyer);
 
                             if (colTag.IsDynamicCube)
                             {
@@ -397,7 +394,7 @@ namespace AllaVel
                 {
                     // The push is along the full camera forward, pitch included, so aiming up
                     // throws the box upward.
-                    PossibleEntityToSelect.LinearVelocity += this.World.Forward * (float)temp.pushVelocityChange;
+                    PossibleEntityToSelect.LinearVelocity += this.World.Forward * temp.pushVelocityChange;
                     this.DropSelectedEntity();
                 }
             }

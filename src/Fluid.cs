@@ -62,8 +62,8 @@ namespace AllaVel
                 {
                     // Each pair stands at c, from the left edge at c == 0 to the box's far edge,
                     // so the strip advances one cell per pair.
-                    vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)(c * Scale), (float)(r * Scale), position.Y), Vector3.Up, new Vector2((float)(c * Scale), (float)((r + 1) * Scale))));
-                    vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3((float)(c * Scale), (float)((r + 1) * Scale), position.Y), Vector3.Up, new Vector2((float)(c * Scale), (float)(r * Scale))));
+                    vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3(c * Scale, r * Scale, position.Y), Vector3.Up, new Vector2(c * Scale, (r + 1) * Scale)));
+                    vertexDataTemp.Add(new VertexPositionNormalTexture(new Vector3(c * Scale, (r + 1) * Scale, position.Y), Vector3.Up, new Vector2(c * Scale, r * Scale)));
                 }
             }
 
@@ -72,8 +72,7 @@ namespace AllaVel
             this.CollisionBox = new Box(new Vector3(position.X + numRows / 2.0f, position.Y + 0.125f, position.Z - numCols / 2.0f), numRows, 0.25f, numCols);
 
 
-            CollisionTag t = new CollisionTag(true, 100, true, false);
-            this.CollisionBox.CollisionInformation.Tag = t;
+            this.CollisionBox.CollisionInformation.Tag = new CollisionTag(true, 100, true, false);
 
             space.Add(this.CollisionBox);
 
@@ -93,7 +92,7 @@ namespace AllaVel
             // The -90° rotation about X maps grid Y onto world -Z, and grid Z (the wave height)
             // onto world Y. The grid's Z already holds the surface height, so the translation
             // moves the surface across the floor only.
-            basicEffect.World = Matrix.Identity * Matrix.CreateRotationX(MathHelper.PiOver2 * -1f) * Matrix.CreateTranslation(Position.X, 0, Position.Z);
+            basicEffect.World = Matrix.CreateRotationX(MathHelper.PiOver2 * -1f) * Matrix.CreateTranslation(Position.X, 0, Position.Z);
             basicEffect.View = viewMatrix;
             basicEffect.Projection = projectionMatrix;
             basicEffect.VertexColorEnabled = false;
@@ -160,13 +159,13 @@ namespace AllaVel
             particleSystem.AutoInitialize(graphicsDevice, gameplayScreen.Content, null);
             // The particles are placed at the collision box centre, which matches the centre of
             // the surface.
-            particleSystem.World = Matrix.Identity * Matrix.CreateTranslation(CollisionBox.Position);
+            particleSystem.World = Matrix.CreateTranslation(CollisionBox.Position);
             
         }
 
         private void DrawParticleSystem(Matrix view, Matrix projection)
         {
-            particleSystem.SetWorldViewProjectionMatrices((Matrix.Identity) * particleSystem.World, view, projection);
+            particleSystem.SetWorldViewProjectionMatrices(particleSystem.World, view, projection);
             particleSystem.SetCameraPosition(Camera.Position);
             particleSystem.Draw();
         }

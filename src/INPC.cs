@@ -1,6 +1,6 @@
 namespace AllaVel
 {
-    using global::BEPUphysics.Entities.Prefabs;
+    using BEPUphysics.Entities.Prefabs;
     using Microsoft.Xna.Framework;
 
     public interface INPC

@@ -183,7 +183,7 @@ namespace AllaVel
 
             //Add a timed event that runs at 0 seconds into the particle system's lifetime TO turn automatic emittion ON.
             //The second parameter sets the delegate that refers to the function that is called when the time is reached.
-            this.ParticleSystemEvents.AddTimedEvent((float)0.0f, this.UpdateParticleSystemEmitParticlesAutomaticallyOn);
+            this.ParticleSystemEvents.AddTimedEvent(0.0f, this.UpdateParticleSystemEmitParticlesAutomaticallyOn);
 
 
             //Add a timed event that runs halfway into the particle systems life to turn automatic emittion OFF.

@@ -834,7 +834,7 @@ namespace AllaVel
         public void GenerateStaticWall(Vector3 position, Vector3 npcSize, Vector3 forward, Vector3[] positionsToCreateBlocks)
         {
             //round the positions y coordinate to be even since we are building up and this is how we look it
-            position.Y = (float)Math.Round((double)position.Y,0);
+            position.Y = (float)Math.Round(position.Y,0);
             //loop through the locations
             for (int i = 0; i < positionsToCreateBlocks.Length; i++)
             {

@@ -29,7 +29,7 @@ namespace AllaVel
 
 
         public PickUpItem(Texture2D texture, Vector3 position, Space space, FirstPersonCamera camera, Vector2 size)
-            : base(camera, texture, position, size, space, 1f, int.MaxValue, false, false)
+            : base(camera, texture, position, size, space, 1f, int.MaxValue, isSpherical, false)
         {
             Initialize();
         }
@@ -106,7 +106,7 @@ namespace AllaVel
             Vector3 size = ThesisProject.ScreenManager.XElementToVector3(entityState, "size");
 
             Texture2D texture = textures[textureName];
-            Initialize(camera, texture, position, new Vector2(size.X, size.Y), space, 1 , int.MaxValue, false, false);
+            Initialize(camera, texture, position, new Vector2(size.X, size.Y), space, 1 , int.MaxValue, isSpherical, false);
             // Hooks the collision handler and tag after the base setup, as the other constructor
             // does.
             Initialize();

@@ -46,8 +46,8 @@ namespace AllaVel
             CollisionBox.Length = 0.5f;
             CollisionBox.CollisionInformation.Events.InitialCollisionDetected += Handle_Collision_Start;
             // Hurts both the player and NPCs for 25 damage.
-            CollisionBox.CollisionInformation.Tag = new CollisionTag(true, 25, true, false);
-            CollisionTag = (CollisionTag)CollisionBox.CollisionInformation.Tag;
+            CollisionTag = new CollisionTag(true, 25, true, false);
+            CollisionBox.CollisionInformation.Tag = CollisionTag;
             CollisionTag.IsProjectile = true; 
 
 

@@ -360,8 +360,7 @@ namespace AllaVel.HudManagers
                     float y = ((float)random.NextDouble() * 2.0f) - 1.0f;
                     float z = ((float)random.NextDouble() * 2.0f) - 1.0f;
 
-                    Vector3 vec = new Vector3(x, y, z) * magnitude;
-                    camera.LookAtOffset = vec;
+                    camera.LookAtOffset = new Vector3(x, y, z) * magnitude;
                 }
 
                 // Clearing the flag and the offset here ends the effect; a new hit while it runs

@@ -437,15 +437,14 @@ namespace ThesisProject
                     xDocument.Add(xElement);
                  
                     // Save new time
-                    var d = DateTime.Now;
-                    completionTimes.Add(new GameCompleteEntry(time, d.ToString("MM/dd/yy hh:mm tt")));
+                    completionTimes.Add(new GameCompleteEntry(time, DateTime.Now.ToString("MM/dd/yy hh:mm tt")));
 
                     // Now save out all elements
                     foreach (GameCompleteEntry g in completionTimes)
                     {
                         XElement timesElement = new XElement("times");
                         timesElement.Add(new XAttribute("time", g.Time));
-                        timesElement.Add(new XAttribute("date", g.Date.ToString()));
+                        timesElement.Add(new XAttribute("date", g.Date));
                         xElement.Add(timesElement);
                     }
 

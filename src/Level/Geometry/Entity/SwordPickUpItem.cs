@@ -3,7 +3,6 @@ using BEPUphysics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ThesisProject;
-using BEPUphysics;
 using System.Xml.Linq;
 using BEPUphysics.MathExtensions;
 using System.Collections.Generic;
@@ -38,12 +37,11 @@ namespace AllaVel.Level.Geometry.Entity
         {          
             EntityCollidable entityCollidable = other as EntityCollidable;
             // Only reacts to the player's camera capsule, so other bodies that hit the sword do
-            // not pick it up. The direct cast assumes Camera is a FirstPersonCamera; with any
-            // other camera type, the cast yields null and accessing CameraCapsule throws.
-            if (entityCollidable != null && entityCollidable.Entity == (Camera as FirstPersonCamera).CameraCapsule)
+            // not pick it up.
+            if (entityCollidable != null && entityCollidable.Entity == Camera.CameraCapsule)
             {
                 ScreenManager.LevelManager.GameplayScreen.HUDManager.AddInventory(typeof(SwordInventory).Name, true);
-                (ScreenManager.LevelManager.Camera as FirstPersonCamera).HandlePickUp(0);
+                ScreenManager.LevelManager.Camera.HandlePickUp(0);
 
                 // Disposed only after the inventory and the camera have been notified, so the
                 // pickup takes effect just once, on the first contact with the player.

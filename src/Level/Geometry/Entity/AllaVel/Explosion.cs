@@ -21,9 +21,6 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel
     {
         private const int FRAMES_PER_TEXTURE = 16;
         private const int TIME_PER_FRAME = 30;
-        /// <summary>
-        /// Not read anywhere in this class.
-        /// </summary>
         private const bool isSperical = true;
         private double ellapsedTime; 
 
@@ -36,7 +33,7 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel
         public Sphere ExplosionSpere { get;  private set; }
 
         public Explosion(FirstPersonCamera camera, Texture2D animationTexture, Vector3 position, Vector2 size, Space space) :
-            base(camera, animationTexture, position, size, space, FRAMES_PER_TEXTURE, TIME_PER_FRAME, true, false)
+            base(camera, animationTexture, position, size, space, FRAMES_PER_TEXTURE, TIME_PER_FRAME, isSperical, false)
         {
             Initialize(); 
 
@@ -75,7 +72,7 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel
 
             // Lifetime is 30 ms times 16 frames, that is 480 ms, which matches one pass of the
             // animation.
-            if (ellapsedTime > 30* FRAMES_PER_TEXTURE)
+            if (ellapsedTime > TIME_PER_FRAME * FRAMES_PER_TEXTURE)
             {
                Dispose(); 
             }
@@ -112,7 +109,7 @@ namespace AllaVel.Level.Geometry.Entity.AllaVel
             Texture2D texture = levelManager.GetTexture(textureName);
 
             Initialize(levelManager.Camera, texture, position, new Vector2(size.X, size.Y), space,
-              FRAMES_PER_TEXTURE, TIME_PER_FRAME, true, false); 
+              FRAMES_PER_TEXTURE, TIME_PER_FRAME, isSperical, false); 
             // Base setup has to come first, because Initialize reads CollisionBox, Size and
             // CenteredPosition.
             Initialize();
