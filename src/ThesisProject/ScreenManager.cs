@@ -634,22 +634,22 @@ namespace ThesisProject
         public static Matrix XElementToMatrix(XElement xElement, string prefix)
         {
             Matrix matrix = Matrix.Identity;
-            matrix.M11 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M11").Value, CultureInfo.InvariantCulture);
-            matrix.M12 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M12").Value, CultureInfo.InvariantCulture);
-            matrix.M13 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M13").Value, CultureInfo.InvariantCulture);
-            matrix.M14 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M14").Value, CultureInfo.InvariantCulture);
-            matrix.M21 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M21").Value, CultureInfo.InvariantCulture);
-            matrix.M22 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M22").Value, CultureInfo.InvariantCulture);
-            matrix.M23 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M23").Value, CultureInfo.InvariantCulture);
-            matrix.M24 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M24").Value, CultureInfo.InvariantCulture);
-            matrix.M31 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M31").Value, CultureInfo.InvariantCulture);
-            matrix.M32 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M32").Value, CultureInfo.InvariantCulture);
-            matrix.M33 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M33").Value, CultureInfo.InvariantCulture);
-            matrix.M34 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M34").Value, CultureInfo.InvariantCulture);
-            matrix.M41 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M41").Value, CultureInfo.InvariantCulture);
-            matrix.M42 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M42").Value, CultureInfo.InvariantCulture);
-            matrix.M43 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M43").Value, CultureInfo.InvariantCulture);
-            matrix.M44 = (float)Convert.ToDouble(xElement.Attribute(prefix + "M44").Value, CultureInfo.InvariantCulture);
+            matrix.M11 = AttributeToFloat(xElement, prefix + "M11");
+            matrix.M12 = AttributeToFloat(xElement, prefix + "M12");
+            matrix.M13 = AttributeToFloat(xElement, prefix + "M13");
+            matrix.M14 = AttributeToFloat(xElement, prefix + "M14");
+            matrix.M21 = AttributeToFloat(xElement, prefix + "M21");
+            matrix.M22 = AttributeToFloat(xElement, prefix + "M22");
+            matrix.M23 = AttributeToFloat(xElement, prefix + "M23");
+            matrix.M24 = AttributeToFloat(xElement, prefix + "M24");
+            matrix.M31 = AttributeToFloat(xElement, prefix + "M31");
+            matrix.M32 = AttributeToFloat(xElement, prefix + "M32");
+            matrix.M33 = AttributeToFloat(xElement, prefix + "M33");
+            matrix.M34 = AttributeToFloat(xElement, prefix + "M34");
+            matrix.M41 = AttributeToFloat(xElement, prefix + "M41");
+            matrix.M42 = AttributeToFloat(xElement, prefix + "M42");
+            matrix.M43 = AttributeToFloat(xElement, prefix + "M43");
+            matrix.M44 = AttributeToFloat(xElement, prefix + "M44");
             return matrix;
         }
 
@@ -661,10 +661,18 @@ namespace ThesisProject
         public static Vector3 XElementToVector3(XElement xElement, string preFix)
         {
             Vector3 vec = Vector3.Zero;
-            vec.X = (float)Convert.ToDouble(xElement.Attribute(preFix + "X").Value, CultureInfo.InvariantCulture);
-            vec.Y = (float)Convert.ToDouble(xElement.Attribute(preFix + "Y").Value, CultureInfo.InvariantCulture);
-            vec.Z = (float)Convert.ToDouble(xElement.Attribute(preFix + "Z").Value, CultureInfo.InvariantCulture);
+            vec.X = AttributeToFloat(xElement, preFix + "X");
+            vec.Y = AttributeToFloat(xElement, preFix + "Y");
+            vec.Z = AttributeToFloat(xElement, preFix + "Z");
             return vec;
+        }
+
+        /// <summary>
+        /// Reads a number written by XAttribute, which always writes the invariant culture.
+        /// </summary>
+        private static float AttributeToFloat(XElement xElement, string name)
+        {
+            return (float)Convert.ToDouble(xElement.Attribute(name).Value, CultureInfo.InvariantCulture);
         }
 
         public static void Vector3ToXElement(XElement xElement, Vector3 vector3ToAdd, string prefix)
